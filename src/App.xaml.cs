@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace ObsaTia;
+
+public partial class App : Application
+{
+}
