@@ -102,7 +102,7 @@ public partial class SettingsWindow : Window
         // An empty process name falls back to the default name.
         if (string.IsNullOrEmpty(_settings.ProcessName))
             _settings.ProcessName = "WB_PVZ";
-        _settings.CellsPathPart = TbCellsPath.Text?.Trim() ?? "sounds\\woman\\cells";
+        _settings.CellsPathPart = TbCellsPath.Text?.Trim() is { Length: > 0 } cellsPath ? cellsPath : "sounds\\woman\\cells";
         DialogResult = true;
         Close();
     }
