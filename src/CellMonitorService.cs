@@ -52,11 +52,11 @@ public sealed class CellMonitorService : IDisposable
             {
                 if (_stopped) return;
                 _session = session;
+                session.EnableKernelProvider(
+                    KernelTraceEventParser.Keywords.FileIOInit | KernelTraceEventParser.Keywords.Process);
+                session.Source.Kernel.FileIOCreate += data => OnFileOpened(data.ProcessName, data.FileName, data.TimeStamp);
+                IsRunning = true;
             }
-            session.EnableKernelProvider(
-                KernelTraceEventParser.Keywords.FileIOInit | KernelTraceEventParser.Keywords.Process);
-            session.Source.Kernel.FileIOCreate += data => OnFileOpened(data.ProcessName, data.FileName, data.TimeStamp);
-            IsRunning = true;
             Started?.Invoke();
             // Returns once Stop disposes the session.
             session.Source.Process();

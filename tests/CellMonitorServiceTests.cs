@@ -36,23 +36,15 @@ public class CellMonitorServiceTests
         Assert.Empty(cells);
     }
 
-    [Fact]
-    public void OnlyReceiptDropsCellRightAfterAnotherMp3()
+    [Theory]
+    [InlineData(true, new[] { 6 })]
+    [InlineData(false, new[] { 5, 6 })]
+    public void OnlyReceiptDropsCellRightAfterAnotherMp3(bool onlyReceipt, int[] expected)
     {
-        var (monitor, cells) = Monitor(onlyReceipt: true);
+        var (monitor, cells) = Monitor(onlyReceipt);
         monitor.OnFileOpened("WB_PVZ", Sounds + "issue.mp3", T0);
         monitor.OnFileOpened("WB_PVZ", Cells + "5.mp3", T0.AddSeconds(1));
         monitor.OnFileOpened("WB_PVZ", Cells + "6.mp3", T0.AddSeconds(2.5));
-        Assert.Equal(new[] { 6 }, cells);
-    }
-
-    [Fact]
-    public void WithoutOnlyReceiptEveryCellIsReported()
-    {
-        var (monitor, cells) = Monitor(onlyReceipt: false);
-        monitor.OnFileOpened("WB_PVZ", Sounds + "issue.mp3", T0);
-        monitor.OnFileOpened("WB_PVZ", Cells + "5.mp3", T0.AddSeconds(1));
-        monitor.OnFileOpened("WB_PVZ", Cells + "6.mp3", T0.AddSeconds(2.5));
-        Assert.Equal(new[] { 5, 6 }, cells);
+        Assert.Equal(expected, cells);
     }
 }
