@@ -47,11 +47,12 @@ public sealed class CellMonitorService : IDisposable
     {
         try
         {
-            using var session = new TraceEventSession("ObsaTia-CellMonitor");
+            TraceEventSession session;
             lock (_sync)
             {
                 if (_stopped) return;
-                _session = session;
+                // Only Stop disposes the session, as a later monitor's session has the same name.
+                session = _session = new TraceEventSession("ObsaTia-CellMonitor");
                 session.EnableKernelProvider(
                     KernelTraceEventParser.Keywords.FileIOInit | KernelTraceEventParser.Keywords.Process);
                 session.Source.Kernel.FileIOCreate += data => OnFileOpened(data.ProcessName, data.FileName, data.TimeStamp);
