@@ -40,60 +40,54 @@ public static class PrintHelper
         }
         doc.PrinterSettings.Copies = 1;
         doc.DocumentName = $"Ячейка {cell}";
-        var fontPt = fontSize;
         doc.PrintPage += (_, e) =>
         {
             var text = $"{cell}";
-            using var font = new Font("Arial", fontPt, System.Drawing.FontStyle.Bold);
+            using var font = new Font("Arial", fontSize, System.Drawing.FontStyle.Bold);
             var g = e.Graphics;
             var size = g.MeasureString(text, font);
 
             // Example for size 72: pad 10.8, gap 4.86, line 3, strip 25.2 high, strip font about
             // 12.96pt.
-            float pad = Math.Max(4f, fontPt * 0.15f);      // отступ сверху и снизу в группе
+            float pad = Math.Max(4f, fontSize * 0.15f);    // отступ сверху и снизу в группе
             float gap = pad * 0.45f;                        // тонкий отступ между группами
-            float lineW = Math.Max(1f, fontPt / 24f);        // толщина линии
-            float cellBlockH = fontSize * 0.35f;             // высота полоски бренда
-            
-                float outerW = size.Width + pad * 2;
-                float outerH = size.Height + pad + gap + cellBlockH;
-            
-                // Centred on the full page. A label wider than the page gets a negative offset and
-                // is clipped.
-                float frameLeft = (e.PageBounds.Width - outerW) / 2f;
-                float frameTop = (e.PageBounds.Height - outerH) / 2f;
-            
-            float textMargin = pad;
-            
-            float stripLeft = frameLeft;
-            float stripTop = frameTop;
-            float innerLeft = stripLeft + textMargin;
-            float innerTop = stripTop + textMargin;
+            float lineW = Math.Max(1f, fontSize / 24f);      // толщина линии
+            float brandH = fontSize * 0.35f;                 // высота полоски бренда
+
+            float outerW = size.Width + pad * 2;
+            float outerH = size.Height + pad + gap + brandH;
+
+            // Centred on the full page. A label wider than the page gets a negative offset and
+            // is clipped.
+            float frameLeft = (e.PageBounds.Width - outerW) / 2f;
+            float frameTop = (e.PageBounds.Height - outerH) / 2f;
+
+            float innerLeft = frameLeft + pad;
+            float innerTop = frameTop + pad;
 
             // Группа 1: номер ячейки — только текст, без обводки
             g.DrawString(text, font, Brushes.Black, innerLeft, innerTop);
 
             // Группа 2: полоска бренда — чёрный фон, белый текст
-            float brandTop = stripTop + textMargin + size.Height + gap;
-            
+            float brandTop = frameTop + pad + size.Height + gap;
+
             // Закрашиваем фон
             using (var bgBrush = new SolidBrush(System.Drawing.Color.Black))
             {
-                g.FillRectangle(bgBrush, stripLeft, brandTop, outerW, cellBlockH);
+                g.FillRectangle(bgBrush, frameLeft, brandTop, outerW, brandH);
             }
-            
+
             // Адаптивный шрифт: ~18% от размера шрифта цифр, но не меньше 6pt (читаемость)
-            var brandFontSize = Math.Max(6f, fontPt * 0.18f);
+            var brandFontSize = Math.Max(6f, fontSize * 0.18f);
             using var brandFont = new Font("Arial", brandFontSize, System.Drawing.FontStyle.Regular);
-            var urlText = BrandingUrl;
-            var urlSize = g.MeasureString(urlText, brandFont);
-            var brandTextX = stripLeft + (outerW - urlSize.Width) / 2f;
-            var brandTextY = brandTop + (cellBlockH - urlSize.Height) / 2f;
+            var urlSize = g.MeasureString(BrandingUrl, brandFont);
+            var brandTextX = frameLeft + (outerW - urlSize.Width) / 2f;
+            var brandTextY = brandTop + (brandH - urlSize.Height) / 2f;
             using (var whiteBrush = new SolidBrush(System.Drawing.Color.White))
             {
-                g.DrawString(urlText, brandFont, whiteBrush, brandTextX, brandTextY);
+                g.DrawString(BrandingUrl, brandFont, whiteBrush, brandTextX, brandTextY);
             }
-            
+
             // Обводка внешнего контура
             using (var pen = new Pen(System.Drawing.Color.Black, lineW))
             {
@@ -102,7 +96,7 @@ public static class PrintHelper
                 g.DrawLine(pen, frameLeft + outerW, frameTop, frameLeft + outerW, frameTop + outerH); // правый
                 // Нет нижней линии - чтобы полоска была встроена
             }
-            
+
             // One label per print job.
             e.HasMorePages = false;
         };
