@@ -33,7 +33,7 @@ public partial class MainWindow : Window
         Icon = LoadIconFromResource("warehouse-off.ico");
         var version = Assembly.GetExecutingAssembly().GetName().Version;
         TbAppVersion.Text = $"Версия {version?.Major ?? 1}.{version?.Minor ?? 0}.{version?.Build ?? 0}";
-    LinkWebsite.NavigateUri = new Uri(AppConstants.WebsiteUrl);
+        LinkWebsite.NavigateUri = new Uri(AppConstants.WebsiteUrl);
         LinkWebsite.Inlines.Clear();
         LinkWebsite.Inlines.Add(AppConstants.WebsiteDisplay);
         LoadSettings();
